@@ -212,8 +212,8 @@ public class Shop : MonoBehaviour
     {
         yield return new WaitForSeconds(0.5f);
         joker.GetComponent<RectTransform>().localScale = new Vector3(1.5f, 1.5f, 1.5f);
-        joker.GetComponent<RectTransform>().localPosition = new Vector3(-860 + 107.5f * (gameManager.PlayerJokers.Count - 1), 650, 0);
-        joker.GetComponent<Joker>().state = 1 + gameManager.PlayerJokers.Count;
+        joker.GetComponent<RectTransform>().localPosition = new Vector3(-860 + 107.5f * gameManager.PlayerJokers.IndexOf(joker), 650, 0);
+        joker.GetComponent<Joker>().state = 2 + gameManager.PlayerJokers.IndexOf(joker);
         joker.transform.SetAsFirstSibling();
         gameManager.handInfo.transform.SetAsFirstSibling();
         joker.GetComponent<Mover>().moveObject(0, -380, 0, 0.3f, 0);

@@ -48,21 +48,23 @@ public class ShopTests
     {
         game.guestInShop.Value = true;
         shop.AwakeShop();
-        game.guestMoney.Value = int.Parse(TextOf("leftPrice"));
+        game.guestMoney.Value = int.Parse(TextOf("leftPrice")) + int.Parse(TextOf("middlePrice"));
         Program.Run("click CloseButton");
         Assert.True(shop.isAwaken());
 
         Program.Run("click leftBuyButton");
         Program.Run("click middleBuyButton");
+        Program.Run("click rightBuyButton");
         Assert.Equal(0, game.guestMoney.Value);
-        GameObject bought = Assert.Single(game.PlayerJokers);
-        Assert.Equal(bought.GetComponent<Joker>().id, Assert.Single(game.guestJokers).id);
+        Assert.Equal(game.PlayerJokers.Select(j => j.GetComponent<Joker>().id), game.guestJokers.Select(j => j.id));
         Assert.Equal(("kupione", false), (TextOf("leftBuyText"), Program.Find("leftBuyButton").GetComponent<Button>().interactable));
-        Assert.Equal("kup", TextOf("middleBuyText"));
-        Assert.Equal("Canvas", bought.transform.parent.gameObject.name);
+        Assert.Equal("kup", TextOf("rightBuyText"));
+        Assert.Equal("Canvas", game.PlayerJokers[1].transform.parent.gameObject.name);
 
+        // Both bought within the half second before they settle, each still takes its own place.
         Program.Run("wait 1");
-        Assert.Equal((2, -860f, 270f), (bought.GetComponent<Joker>().state, MathF.Round(bought.transform.localPosition.x), MathF.Round(bought.transform.localPosition.y)));
+        Assert.Equal(new[] { (2, -860f, 270f), (3, -752.5f, 270f) }, game.PlayerJokers.Select(j =>
+            (j.GetComponent<Joker>().state, MathF.Round(j.transform.localPosition.x, 1), MathF.Round(j.transform.localPosition.y))));
         Program.Run("click CloseButton");
         Assert.False(shop.isAwaken());
         Assert.False(game.guestInShop.Value);
