@@ -160,9 +160,7 @@ namespace UnityEngine
         internal Component Copy() => (Component)MemberwiseClone();
     }
 
-    public class Behaviour : Component { }
-
-    public class MonoBehaviour : Behaviour
+    public class MonoBehaviour : Component
     {
         public void StartCoroutine(IEnumerator routine) => Engine.Resume(new Engine.Routine { owner = this, steps = routine });
     }
