@@ -45,9 +45,7 @@ public class Mover : MonoBehaviour
 
     public void flipObjectToValue(float x, float y, float z, float time, float aftertime = 0)
     {
-        // transform.rotation is a quaternion; these components are not Euler angles, so the result
-        // does not reach angle values.
-        StartCoroutine(flip(x-transform.rotation.x,y-transform.rotation.y,z-transform.rotation.z,time,aftertime));
+        StartCoroutine(flip(x-transform.rotation.eulerAngles.x,y-transform.rotation.eulerAngles.y,z-transform.rotation.eulerAngles.z,time,aftertime));
     }
 
     private IEnumerator flip(float x, float y, float z, float time, float aftertime)

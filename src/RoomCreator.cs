@@ -121,8 +121,10 @@ public class RoomCreator : MonoBehaviour
             try
             {
 
-                // Update information about host lobby
-                hostLobby = await LobbyService.Instance.GetLobbyAsync(hostLobby.Id);
+                // Update information about host lobby, unless DestroyRoom cleared it while this waited
+                Lobby lobby = await LobbyService.Instance.GetLobbyAsync(hostLobby.Id);
+                if(hostLobby == null) return;
+                hostLobby = lobby;
 
                 // Launch game 
                 if(hostLobby.Data["StartGame"].Value != "0" && NetworkManager.Singleton.ConnectedClients.Count == 1)
@@ -131,6 +133,7 @@ public class RoomCreator : MonoBehaviour
                 } 
             }
             catch {}
+            if(hostLobby == null) return;
 
             // Update the hearthbeat state of the lobby
             LobbyTimer -= Time.deltaTime;
@@ -189,11 +192,9 @@ public class RoomCreator : MonoBehaviour
                     guestLobby = await LobbyService.Instance.GetLobbyAsync(guestLobby.Id);
 
                     // Join game if started
-                    if(guestLobby.Data["StartGame"].Value != "0")
+                    if(guestLobby.Data["StartGame"].Value != "0" && !NetworkManager.Singleton.IsClient)
                     {
                         try{
-                            // Runs on each poll while the data holds a code, so StartClient can be
-                            // called again on later polls.
                             JoinAllocation join = await RelayService.Instance.JoinAllocationAsync(guestLobby.Data["StartGame"].Value);
 
                             // "dtls" must match the connection type the host used in CreateRelay.
@@ -220,6 +221,9 @@ public class RoomCreator : MonoBehaviour
                         destroyingRoom = true;
                         this.quitButton.onClick.RemoveListener(LeaveRoom);
                     }
+                } catch(LobbyServiceException e) when (!e.Message.Contains("not found")) {
+                    // Another error, such as a rate limit, keeps the guest in the room until the next poll
+                    Debug.Log(e);
                 } catch { // If the lobby does not exists
 
                     // Erase guest data
@@ -254,7 +258,7 @@ public class RoomCreator : MonoBehaviour
             NetworkManager.Singleton.GetComponent<UnityTransport>().SetRelayServerData(relayServerdata);
             NetworkManager.Singleton.StartHost();
  
-            // Null on failure; StartGame would still write it into the lobby.
+            // Null on failure; StartGame then leaves the lobby data as it is.
             return joincode;
         }
         catch{
@@ -427,6 +431,7 @@ public class RoomCreator : MonoBehaviour
 
             // Create relay and update lobby with join code
             string relayId = await CreateRelay();
+            if(relayId == null) return;
 
             // Replaces the "0" placeholder with the join code, which the guest's poll picks up.
             hostLobby = await Lobbies.Instance.UpdateLobbyAsync(hostLobby.Id, new UpdateLobbyOptions{

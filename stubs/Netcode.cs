@@ -35,6 +35,11 @@ namespace Unity.Netcode
 
         public bool StartClient()
         {
+            if (IsClient)
+            {
+                Debug.Log("A client cannot start while this peer already runs");
+                return false;
+            }
             IsClient = true;
             return true;
         }

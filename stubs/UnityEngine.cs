@@ -50,6 +50,18 @@ namespace UnityEngine
             return Axis(y, 1) * Axis(x, 0) * Axis(z, 2);
         }
 
+        // The angles that Euler takes back, each in [0, 360).
+        public Vector3 eulerAngles
+        {
+            get
+            {
+                static float Degrees(float radians) => (radians * 180f / MathF.PI + 360f) % 360f;
+                float ax = MathF.Asin(Math.Clamp(-2 * (y * z - w * x), -1f, 1f));
+                return new Vector3(Degrees(ax), Degrees(MathF.Atan2(2 * (x * z + w * y), 1 - 2 * (x * x + y * y))),
+                    Degrees(MathF.Atan2(2 * (x * y + w * z), 1 - 2 * (x * x + z * z))));
+            }
+        }
+
         public override string ToString() => $"({x:0.###}, {y:0.###}, {z:0.###}, {w:0.###})";
     }
 

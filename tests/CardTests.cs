@@ -113,8 +113,11 @@ public class CardTests
         Program.Run("wait 0.7");
         Assert.Equal((0f, 60f), (MathF.Round(mover.transform.position.x, 3), MathF.Round(mover.transform.position.y, 3)));
         Assert.Equal(MathF.Sqrt(0.5f), mover.transform.rotation.y, 3);
+        mover.flipObjectToValue(0, 180, 0, 0.5f);
+        Program.Run("wait 0.7");
+        Assert.Equal(1f, MathF.Abs(mover.transform.rotation.y), 3);
 
-        mover.flipObject(0, -90, 0, 0.5f);
+        mover.flipObject(0, -180, 0, 0.5f);
         Program.Run("wait 0.7");
         Assert.Equal(0f, mover.transform.rotation.y, 3);
     }
