@@ -29,7 +29,7 @@ public class Card : MonoBehaviour
         // Enum values equal pip counts, so Two through Ten score their own number; e.g. Seven is
         // 7.
         if ((int)cardValue <= 10) {
-            return ((int)cardValue);
+            return (int)cardValue;
         }
 
         if (cardValue is (Value.Jack or Value.Queen or Value.King)) {
@@ -63,7 +63,7 @@ public class Card : MonoBehaviour
             cardType = value.ToString().ToLower()+"Of"+color;
         }
         
-        GameObject cardRenderRef = (GameObject) Instantiate(Resources.Load<GameObject>(cardType), transform);
+        GameObject cardRenderRef = Instantiate(Resources.Load<GameObject>(cardType), transform);
 
         // Only direct children get shadows turned off, and each child is expected to have a
         // MeshRenderer.
