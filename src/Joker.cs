@@ -46,11 +46,11 @@ public class Joker: MonoBehaviour
         {
             if (text.CompareTag("tytul"))
             {
-                text.text = template.name.ToString();
+                text.text = template.name;
             }
             else if(text.CompareTag("opis"))
             {
-                text.text = template.description.ToString();
+                text.text = template.description;
             }
             else if(text.CompareTag("zycie"))
             {
@@ -226,9 +226,8 @@ public struct NetworkJoker: INetworkSerializable, System.IEquatable<NetworkJoker
     // Equal override
     public override bool Equals(object obj)
     {
-        if(obj is NetworkJoker)
+        if(obj is NetworkJoker other)
         {
-            NetworkJoker other = (NetworkJoker)obj;
             return Equals(other);
         }
         return false;
