@@ -46,8 +46,8 @@ public class RoomCreator : MonoBehaviour
 
     // Cooldowns
     private float cooldown;
-    private float cooldown1; // Used to time lobby updates
-    private float cooldown2; // Used to time lobby checking
+    private float guestNameCooldown; // Used to time lobby updates
+    private float lobbyPollCooldown; // Used to time lobby checking
 
     // Animated background
     private RectTransform Background;
@@ -147,9 +147,9 @@ public class RoomCreator : MonoBehaviour
             }
             
             // Fill name of guest player if already there
-            if(this.cooldown1 <= 0)
+            if(this.guestNameCooldown <= 0)
             {
-                this.cooldown1 = 2f;
+                this.guestNameCooldown = 2f;
                 // The host always counts as one of the players, so a count of 2 means a guest is
                 // present.
                 if(hostLobby.Players.Count == 2)
@@ -172,7 +172,7 @@ public class RoomCreator : MonoBehaviour
                     this.kickButton.localScale = new Vector3(0f, 0f, 0f);
                 }
             } else {
-                this.cooldown1 -= Time.deltaTime;
+                this.guestNameCooldown -= Time.deltaTime;
             
             
             }
@@ -183,9 +183,9 @@ public class RoomCreator : MonoBehaviour
         if (guestLobby != null) // If the player is a guest
         {
             // Polls every 2 s to stay under the lobby service rate limit.
-            if(this.cooldown2 <= 0)
+            if(this.lobbyPollCooldown <= 0)
             {
-                this.cooldown2 = 2f;
+                this.lobbyPollCooldown = 2f;
                 try
                 {
                     // Update inforamation about lobby
@@ -210,7 +210,7 @@ public class RoomCreator : MonoBehaviour
                     {
 
                         // Erase guest data
-                        this.cooldown2 = 0f;
+                        this.lobbyPollCooldown = 0f;
                         this.errorText.text = "Zostałeś wyrzucony z pokoju";
                         guestLobby = null;
                         this.quit.text = "";
@@ -227,7 +227,7 @@ public class RoomCreator : MonoBehaviour
                 } catch { // If the lobby does not exists
 
                     // Erase guest data
-                    this.cooldown2 = 0f;
+                    this.lobbyPollCooldown = 0f;
                     this.errorText.text = "Pokój w którym byłeś został usunięty";
                     guestLobby = null;
                     this.quit.text = "";
@@ -239,7 +239,7 @@ public class RoomCreator : MonoBehaviour
                     this.quitButton.onClick.RemoveListener(LeaveRoom);
                 }
             } else {
-                this.cooldown2 -= Time.deltaTime;
+                this.lobbyPollCooldown -= Time.deltaTime;
             }
         }
 
@@ -430,13 +430,13 @@ public class RoomCreator : MonoBehaviour
         try{
 
             // Create relay and update lobby with join code
-            string relayId = await CreateRelay();
-            if(relayId == null) return;
+            string joinCode = await CreateRelay();
+            if(joinCode == null) return;
 
             // Replaces the "0" placeholder with the join code, which the guest's poll picks up.
             hostLobby = await Lobbies.Instance.UpdateLobbyAsync(hostLobby.Id, new UpdateLobbyOptions{
                 Data = new Dictionary<string, DataObject>{
-                    {"StartGame", new DataObject(DataObject.VisibilityOptions.Member, relayId)}
+                    {"StartGame", new DataObject(DataObject.VisibilityOptions.Member, joinCode)}
                 }
             });
 
